@@ -37,8 +37,8 @@ public static class SunstoneInput {
 /// The local player's account: circles and level, kept in PlayerPrefs.
 /// </summary>
 public sealed class CircleAccount {
-    public const string CirclesKey = "Sunstone.Circles";
-    public const string LevelKey = "Sunstone.PlayerLevel";
+    const string CirclesKey = "Sunstone.Circles";
+    const string LevelKey = "Sunstone.PlayerLevel";
     public static readonly CircleAccount Service = new CircleAccount();
 
     public int Circles {

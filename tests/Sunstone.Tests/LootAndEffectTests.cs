@@ -16,15 +16,17 @@ public sealed class LootAndEffectTests : SceneTest {
         for (int i = 0; i < kills; i++) {
             DamageableTarget target = Target(new Vector3(i * 3f - 45f, 1.5f, 0f));
             target.ApplyDamage(60f, null);
+            Assert.Equal(dropped, All<SunstoneLootPickup>().Length);
             target.ApplyDamage(60f, null);
             Assert.False(target.IsAlive);
+            int total = All<SunstoneLootPickup>().Length;
+            Assert.InRange(total - dropped, 0, 2);
             target.ApplyDamage(200f, null);
-            SunstoneLootPickup[] near = All<SunstoneLootPickup>().Where(p => Mathf.Abs(p.transform.position.x - (i * 3f - 45f)) < 1f).ToArray();
-            Assert.InRange(near.Length, 0, 2);
-            dropped += near.Length;
+            Assert.Equal(total, All<SunstoneLootPickup>().Length);
+            Assert.All(All<SunstoneLootPickup>().Skip(dropped), p => Assert.True(Vector3.Distance(p.transform.position, target.transform.position.WithY(0.01f)) <= 0.65f));
+            dropped = total;
         }
         SunstoneLootPickup[] pickups = All<SunstoneLootPickup>();
-        Assert.Equal(dropped, pickups.Length);
         Assert.NotEmpty(pickups);
         foreach (SunstoneLootPickup pickup in pickups) {
             Assert.Equal("Loot " + pickup.kind, pickup.name);
