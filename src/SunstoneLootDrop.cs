@@ -68,8 +68,12 @@ public static class SunstoneLootDrop
         SunstoneLootPickup pickup = loot.AddComponent<SunstoneLootPickup>();
         pickup.kind = kind;
         BuildVisual(kind, loot.transform);
-        // Uncollected loot is removed after 22 s.
+        // Uncollected loot is removed after 22 s, and the materials built for it with it.
         Object.Destroy(loot, 22f);
+        foreach (Renderer part in loot.GetComponentsInChildren<Renderer>())
+        {
+            Object.Destroy(part.sharedMaterial, 22f);
+        }
     }
 
     private static Collider AddPickupCollider(GameObject loot, SunstoneLootKind kind)

@@ -105,9 +105,9 @@ public sealed class SunstoneTankGroundClampV330 : MonoBehaviour
         // The ray starts rayHeight above the pivot so that it still finds ground the vehicle has
         // sunk into. With the defaults it covers 18 above to 42 below, 60 in total.
         RaycastHit[] hits = Physics.RaycastAll(transform.position + Vector3.up * rayHeight, Vector3.down, rayHeight + rayDistance, ~0, QueryTriggerInteraction.Ignore);
-        // RaycastAll returns hits in no particular order, so they are sorted nearest-first before
-        // choosing the ground.
-        Array.Sort(hits, delegate(RaycastHit a, RaycastHit b) { return a.distance.CompareTo(b.distance); });
+        // RaycastAll returns hits in no particular order, so they are sorted by their distance from
+        // the pivot's height before choosing the ground; a bridge or roof overhead is not taken.
+        Array.Sort(hits, delegate(RaycastHit a, RaycastHit b) { return Mathf.Abs(a.distance - rayHeight).CompareTo(Mathf.Abs(b.distance - rayHeight)); });
 
         for (int i = 0; i < hits.Length; i++)
         {

@@ -13,6 +13,7 @@ public abstract class SunstoneVehicleSeat : MonoBehaviour {
     public static float CurrentPromptTime;
     public static string CurrentNotice;
     public static float NoticeTime;
+    static int noticeFrame = -1, exitFrame = -1;
     public static void SetPrompt(string text) { CurrentPrompt = text; CurrentPromptTime = Time.time; }
     /// <summary>
     /// A prompt counts as shown only for 0.12 s after the last SetPrompt, so it vanishes one or two
@@ -52,19 +53,19 @@ public abstract class SunstoneVehicleSeat : MonoBehaviour {
     protected virtual void OnDestroy() { if (rounds) { rounds.RoundStarted -= ForceExit; rounds.MatchEnded -= ForceExit; } }
 
     protected virtual void Update() {
-        // Every seat counts NoticeTime down each frame, so with several seats in the scene the
-        // notice fades several times faster than 2.5 s.
-        NoticeTime = Mathf.Max(0f, NoticeTime - Time.deltaTime);
+        // The first seat to update in a frame counts NoticeTime down, so the notice lasts 2.5 s
+        // however many seats the scene holds.
+        if (noticeFrame != Time.frameCount) { noticeFrame = Time.frameCount; NoticeTime = Mathf.Max(0f, NoticeTime - Time.deltaTime); }
         if (Occupied) {
             // F is read here and returns before ControlUpdate, so the key that leaves the seat is
             // never passed to the vehicle controls.
-            if (SunstoneInput.GetKeyDown(KeyCode.F)) { Exit(); return; }
+            if (SunstoneInput.GetKeyDown(KeyCode.F)) { exitFrame = Time.frameCount; Exit(); return; }
             ControlUpdate();
             return;
         }
-        // Empty seats do nothing while another seat is occupied, so the F that enters one seat
-        // cannot also enter a nearby one.
-        if (Current != null || player == null || SunstoneGameState.GunplayLocked) return;
+        // Empty seats do nothing while another seat is occupied or was left with F this frame, so
+        // the F that enters or leaves one seat cannot also enter a nearby one.
+        if (Current != null || exitFrame == Time.frameCount || player == null || SunstoneGameState.GunplayLocked) return;
         if (Vector3.Distance(player.position, transform.position) <= interactRadius) {
             string pay = circleCostPerRound > 0 ? $" — {circleCostPerRound} ◎/раунд" : "";
             SetPrompt("[F] " + vehicleName + pay);

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
@@ -20,6 +21,7 @@ public static class SunstoneImpactFx
     private static Material dustMaterial;
     private static Material smokeMaterial;
     private static Material bloodMistMaterial;
+    private static readonly Dictionary<SunstoneImpactSurface, Material> dustMaterials = new Dictionary<SunstoneImpactSurface, Material>();
     private static Texture2D decalMask;
 
     public static void Spawn(Vector3 point, Vector3 normal)
@@ -137,6 +139,11 @@ public static class SunstoneImpactFx
     {
         int count = kind == SunstoneImpactSurface.Sand ? 8 : 5;
         Color tint = DustTint(kind);
+        Material material;
+        if (!dustMaterials.TryGetValue(kind, out material))
+        {
+            material = dustMaterials[kind] = ParticleMaterial(tint, 0.35f);
+        }
         for (int i = 0; i < count; i++)
         {
             // Random.onUnitSphere can land parallel to the normal, giving a zero cross product;
@@ -152,9 +159,9 @@ public static class SunstoneImpactFx
             mote.transform.position = point + normal * 0.035f + Random.insideUnitSphere * 0.025f;
             mote.transform.localScale = Vector3.one * Random.Range(0.025f, 0.065f);
             Object.Destroy(mote.GetComponent<Collider>());
-            // Each mote gets a new material instance because the fader changes its alpha per
-            // object; a shared material would fade every mote together.
-            mote.GetComponent<Renderer>().material = ParticleMaterial(tint, 0.35f);
+            // Motes of a surface kind share one material; the fader takes its own instance of it,
+            // so each mote still fades on its own.
+            mote.GetComponent<Renderer>().material = material;
             SunstoneFxFader fader = mote.AddComponent<SunstoneFxFader>();
             fader.velocity = velocity;
             fader.lifetime = Random.Range(0.22f, 0.44f);
@@ -388,13 +395,21 @@ public sealed class SunstoneFxFader : MonoBehaviour
 
     /// <summary>
     /// Reads the renderer's material, which makes it a per-object instance, so the alpha changes
-    /// below affect only this object.
+    /// below affect only this object; OnDestroy releases that instance.
     /// </summary>
     private void Awake()
     {
         Renderer renderer = GetComponent<Renderer>();
         material = renderer != null ? renderer.material : null;
         baseColor = material != null && material.HasProperty("_Color") ? material.color : Color.white;
+    }
+
+    private void OnDestroy()
+    {
+        if (material != null)
+        {
+            Object.Destroy(material);
+        }
     }
 
     private void Update()

@@ -12,6 +12,7 @@ namespace UnityEngine {
         public static float unscaledTime { get; internal set; }
         public static float deltaTime { get; internal set; }
         public static float fixedDeltaTime => 0.02f;
+        public static int frameCount { get; internal set; }
         internal static float fixedTime;
     }
 
@@ -49,6 +50,7 @@ namespace UnityEngine {
         /// OnPreCull on each enabled camera's scripts, then the destroys that are due.
         /// </summary>
         public static void Frame(float deltaTime = 0.02f) {
+            Time.frameCount++;
             Time.deltaTime = deltaTime;
             Time.time += deltaTime;
             Time.unscaledTime += deltaTime;

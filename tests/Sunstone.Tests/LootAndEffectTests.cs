@@ -38,11 +38,13 @@ public sealed class LootAndEffectTests : SceneTest {
             Assert.True(pickup.transform.childCount >= 3);
         }
 
+        Material[] materials = All<Renderer>().Select(r => r.sharedMaterial).ToArray();
         EngineHost.Play(21.9f);
         Assert.Equal(dropped, All<SunstoneLootPickup>().Length);
         Assert.Equal(0, All<Collider>().Count(c => c.GetComponentInParent<SunstoneLootPickup>() != null && c.GetComponent<SunstoneLootPickup>() == null));
         EngineHost.Play(0.2f);
         Assert.Empty(All<SunstoneLootPickup>());
+        Assert.All(materials, m => Assert.False(m));
     }
 
     [Fact]
@@ -98,6 +100,8 @@ public sealed class LootAndEffectTests : SceneTest {
 
         EngineHost.Play(0.4f);
         Assert.Empty(All<SunstoneFxFader>());
+        EngineHost.Frame();
+        Assert.False(material);
         Assert.Equal(0, Count("Impact Spark Line"));
         Assert.Equal(2, Count("Bullet Impact Decal"));
         EngineHost.Play(1.92f);

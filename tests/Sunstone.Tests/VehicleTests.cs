@@ -125,6 +125,8 @@ public sealed class VehicleTests : SceneTest {
         Press(KeyCode.F);
         Assert.True(tank.Occupied ^ other.Occupied);
         Assert.Equal(400, CircleAccount.Service.Circles);
+        Press(KeyCode.F);
+        Assert.False(tank.Occupied || other.Occupied);
     }
 
     [Fact]
@@ -154,6 +156,13 @@ public sealed class VehicleTests : SceneTest {
         clamp.transform.position = new Vector3(0f, 0.64f, 0f);
         EngineHost.Frame();
         Assert.Equal(0.44f, clamp.transform.position.y, 4);
+
+        GameObject bridge = new GameObject("Bridge");
+        bridge.AddComponent<BoxCollider>().size = new Vector3(10f, 1f, 10f);
+        bridge.transform.position = new Vector3(0f, 4.5f, 0f);
+        clamp.transform.position = new Vector3(0f, 0.24f, 0f);
+        EngineHost.Frame();
+        Assert.Equal(0.24f, clamp.transform.position.y, 4);
     }
 
     [Fact]
