@@ -53,7 +53,6 @@ public static class SunstoneLootDrop
     private static void Spawn(SunstoneLootKind kind, Vector3 position)
     {
         GameObject loot = new GameObject("Loot " + kind);
-        loot.name = "Loot " + kind;
         // Placement snaps to the ground before the collider and visual are added, so they are
         // built at the final height.
         loot.transform.position = Grounded(position, kind);
